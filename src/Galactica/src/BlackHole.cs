@@ -10,6 +10,13 @@ namespace Galactica {
         private Player player;
         private Hole Hole;
 
+        public BlackHole(EntityData data, Vector2 offset) : base(data.Position + offset)
+        {
+            Collider = new Circle(32f);
+            Add(Hole = new Hole(true, false));
+            Hole.HoleCollider = new Circle(6f);
+        }
+
         public override void Update()
         {
             base.Update();

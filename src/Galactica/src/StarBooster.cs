@@ -17,6 +17,18 @@ namespace Galactica {
         private float cooldown;
         private float cooldownOver;
         private float enableDelay;
+
+        public StarBooster(Vector2 position) : base(position) {
+            Collider = new Circle(10f);
+            Add(new PlayerCollider(player => IsInsinde = true));
+            Add(starBoosterSprite = GFX.SpriteBank.Create("starBooster"));
+            cooldown = 2f;
+            enableDelay = 0.2f;
+            cooldownOver = 0.5f;
+        }
+
+        public StarBooster(EntityData data, Vector2 offset) : this(data.Position + offset) {
+        }
         
         public override void Update() {
             base.Update();
@@ -65,6 +77,12 @@ namespace Galactica {
                 player.Speed += aim * 400f;
                 AutoDestruction(true);
             }
+        }
+
+        private void AutoDestruction(bool launched) {
+            Over = true;
+            Collidable = false;
+            starBoosterSprite.Play(launched ? "launch" : "destroy");
         }
     }
 }

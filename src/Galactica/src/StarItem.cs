@@ -20,6 +20,15 @@ namespace Galactica {
 
         private bool enableTransformation;
 
+        public StarItem(EntityData data, Vector2 offset) : base(data.Position + offset) {
+            Collider = new Hitbox(8f, 10f, -4f, -10f);
+            Add(Hold = new Holdable());
+            Hold.OnPickup = OnPickup;
+            Hold.OnRelease = OnRelease;
+            onCollideH = OnCollideH;
+            onCollideV = OnCollideV;
+        }
+
         public override void Added(Scene scene) {
             base.Added(scene);
             Level = SceneAs<Level>();

@@ -19,6 +19,18 @@ namespace Galactica {
         private bool requireDash;
         private bool dashEnable;
 
+        public Worhmhole(EntityData data, Vector2 offset) : base(data.Position + offset) {
+            isId = data.Int("isId");
+            targetId = data.Int("targetId");
+            requireDash = data.Bool("requireDash");
+            Collider = new Hitbox(16f, 16f, -8f, -8f);
+            Add(new PlayerCollider(OnPlayer));
+            Add(wormholeSprite = GFX.SpriteBank.Create("wormhole"));
+            if(requireDash) {
+                wormholeSprite.Play("wormholeDash");
+            }
+        }
+
         public override void Update() {
             base.Update();
             if(cooldownTeleport > 0f) {
