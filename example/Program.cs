@@ -18,18 +18,18 @@ Level level = new Level();
 Player player = null;
 int frames = 60;
 List<string[]> script = new List<string[]>();
+Vector2 At(string[] w, int i) => new Vector2(float.Parse(w[i]), float.Parse(w[i + 1]));
 foreach (string line in File.ReadAllLines(args[0])) {
     string[] w = line.Split('#')[0].Split(' ', StringSplitOptions.RemoveEmptyEntries);
-    Vector2 At(int i) => new Vector2(float.Parse(w[i]), float.Parse(w[i + 1]));
     switch (w.FirstOrDefault()) {
-        case "bounds": level.Bounds = new Rectangle(At(1).ToPoint(), At(3).ToPoint()); break;
-        case "player": level.Add(player = new Player(At(1))); break;
-        case "solid": level.Add(new Solid(At(1), At(3).X, At(3).Y)); break;
+        case "bounds": level.Bounds = new Rectangle(At(w, 1).ToPoint(), At(w, 3).ToPoint()); break;
+        case "player": level.Add(player = new Player(At(w, 1))); break;
+        case "solid": level.Add(new Solid(At(w, 1), At(w, 3).X, At(w, 3).Y)); break;
         case "invincible": SaveData.Instance.Assists.Invincible = true; break;
         case "frames": frames = int.Parse(w[1]); break;
         case "at": script.Add(w); break;
         case "entity":
-            EntityData data = new EntityData { Name = w[1], Position = At(2) };
+            EntityData data = new EntityData { Name = w[1], Position = At(w, 2) };
             foreach (string[] value in w.Skip(4).Select(v => v.Split('='))) data.Values[value[0]] = value[1];
             if (!Level.LoadCustomEntity(data, level)) Console.WriteLine($"unknown entity {w[1]}: skipped");
             break;
@@ -40,7 +40,7 @@ string Show(Vector2 v) => $"({v.X:0.##}, {v.Y:0.##})";
 for (int frame = 1; frame <= frames; frame++) {
     List<Entity> entities = level.Tracker.GetEntities<Entity>();
     foreach (string[] w in script.Where(w => int.Parse(w[1]) == frame && player != null)) {
-        Vector2 at = w.Length > 4 ? new Vector2(float.Parse(w[3]), float.Parse(w[4])) : Vector2.Zero;
+        Vector2 at = w.Length > 4 ? At(w, 3) : Vector2.Zero;
         if (w[2] == "dash") (Input.DashPressed, player.StartedDashing, player.DashAttacking, Input.Aim) = (true, true, true, at);
         if (w[2] == "grab") entities.Where(player.CollideCheck).Select(e => e.Get<Holdable>()).FirstOrDefault(h => h != null)?.Pickup(player);
         if (w[2] == "throw") entities.Select(e => e.Get<Holdable>()).FirstOrDefault(h => h?.IsHeld == true)?.Release(at);
