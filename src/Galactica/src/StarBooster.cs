@@ -33,7 +33,7 @@ namespace Galactica {
         public override void Update() {
             base.Update();
             if(!Over) {
-                Player player = base.Scene.Tracker.GetEntity<Player>();
+                Player player = Scene.Tracker.GetEntity<Player>();
                 if(cooldown > 0f && !IsTravelling && IsInsinde && player != null) {
                     cooldown -= Engine.DeltaTime;
                     Hold(player);

@@ -59,13 +59,13 @@ namespace Galactica {
         public override void Update() {
 
             base.Update();
-            Player player = base.Scene.Tracker.GetEntity<Player>();
+            Player player = Scene.Tracker.GetEntity<Player>();
             HandleItemMovement(player);
 
             if(player != null) {
                 if (enableTransformation && player.StartedDashing) {
                     StarBooster Booster = new StarBooster(Position);
-                    base.Scene.Add(Booster);
+                    Scene.Add(Booster);
                     RemoveSelf();
                 }
             }
@@ -143,31 +143,31 @@ namespace Galactica {
                 previousPosition = ExactPosition;
                 MoveH(Speed.X * Engine.DeltaTime, onCollideH, null);
                 MoveV(Speed.Y * Engine.DeltaTime, onCollideV, null);
-                if (Center.X > (float)Level.Bounds.Right)
+                if (Center.X > Level.Bounds.Right)
                 {
                     MoveH(32f * Engine.DeltaTime, null, null);
-                    if (Left - 8f > (float)(Level.Bounds.Right))
+                    if (Left - 8f > Level.Bounds.Right)
                     {
                         RemoveSelf();
                     }
                 }
-                else if (Left < (float)Level.Bounds.Left)
+                else if (Left < Level.Bounds.Left)
                 {
                     Left = Level.Bounds.Left;
                     Speed.X *= -0.4f;
                 }
-                else if (Top < (float)(Level.Bounds.Top - 4))
+                else if (Top < Level.Bounds.Top - 4)
                 {
                     Top = Level.Bounds.Top + 4;
                     Speed.Y = 0f;
                 }
-                else if (Bottom > (float)Level.Bounds.Bottom && SaveData.Instance.Assists.Invincible)
+                else if (Bottom > Level.Bounds.Bottom && SaveData.Instance.Assists.Invincible)
                 {
                     Bottom = Level.Bounds.Bottom;
                     Speed.Y = -300f;
                     Audio.Play("event:/game/general/assist_screenbottom", Position);
                 }
-                else if (Top > (float)Level.Bounds.Bottom)
+                else if (Top > Level.Bounds.Bottom)
                 {
                 }
                 if (X < Level.Bounds.Left + 10)
@@ -178,7 +178,7 @@ namespace Galactica {
                 if (templeGate != null && player != null)
                 {
                     templeGate.Collidable = false;
-                    MoveH((float)Math.Sign(player.X - X) * 32 * Engine.DeltaTime, null, null);
+                    MoveH(Math.Sign(player.X - X) * 32 * Engine.DeltaTime, null, null);
                     templeGate.Collidable = true;
                 }
             }

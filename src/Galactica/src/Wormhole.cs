@@ -36,7 +36,7 @@ namespace Galactica {
             if(cooldownTeleport > 0f) {
                 cooldownTeleport -= Engine.DeltaTime;
             }
-            Player player = base.Scene.Tracker.GetEntity<Player>();
+            Player player = Scene.Tracker.GetEntity<Player>();
             if(player != null) {
                 if(requireDash) {
                     if(player.StartedDashing && !dashEnable) {
