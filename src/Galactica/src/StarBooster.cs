@@ -61,8 +61,7 @@ namespace Galactica {
                 IsInsinde = true;
                 Collidable = false;
 
-                Vector2 pos = new Vector2(0f, 4f);
-                player.Position = Position + pos;
+                player.Position = Position + new Vector2(0f, 4f);
                 player.Speed = Vector2.Zero;
             }
         }

@@ -64,8 +64,7 @@ namespace Galactica {
 
             if(player != null) {
                 if (enableTransformation && player.StartedDashing) {
-                    StarBooster Booster = new StarBooster(Position);
-                    Scene.Add(Booster);
+                    Scene.Add(new StarBooster(Position));
                     RemoveSelf();
                 }
             }
