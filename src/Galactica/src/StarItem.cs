@@ -119,24 +119,24 @@ namespace Galactica {
                 }
                 else if (Hold.ShouldHaveGravity)
                 {
-                    float target = 800f;
+                    float gravity = 800f;
                     if (Math.Abs(Speed.Y) <= 30f)
                     {
-                        target *= 0.5f;
+                        gravity *= 0.5f;
                     }
-                    float num = 350f;
+                    float friction = 350f;
                     if (Speed.Y < 0f)
                     {
-                        num *= 0.5f;
+                        friction *= 0.5f;
                     }
-                    Speed.X = Calc.Approach(Speed.X, 0f, num * Engine.DeltaTime);
+                    Speed.X = Calc.Approach(Speed.X, 0f, friction * Engine.DeltaTime);
                     if (noGravityTimer > 0f)
                     {
                         noGravityTimer -= Engine.DeltaTime;
                     }
                     else
                     {
-                        Speed.Y = Calc.Approach(Speed.Y, 200f, target * Engine.DeltaTime);
+                        Speed.Y = Calc.Approach(Speed.Y, 200f, gravity * Engine.DeltaTime);
                     }
                 }
                 previousPosition = ExactPosition;
