@@ -166,9 +166,6 @@ namespace Galactica {
                     Speed.Y = -300f;
                     Audio.Play("event:/game/general/assist_screenbottom", Position);
                 }
-                else if (Top > Level.Bounds.Bottom)
-                {
-                }
                 if (X < Level.Bounds.Left + 10)
                 {
                     MoveH(32f * Engine.DeltaTime, null, null);
